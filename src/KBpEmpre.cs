@@ -13,7 +13,7 @@ namespace KBpEmpreBD
 	[Guid("82E22216-9273-4B1E-BFD6-6196EA3DB90D")]
 	public interface IKBpEmpre
 	{
-		void Set_Appserver(string valueA, string valueB);
+		void Set_Appserver(string pStServidor, string pStPuerto);
 		int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 		int Generic(object pDataIN, out object pDataOUT);
 		DateTime BuscarFechaServidor();
@@ -44,8 +44,8 @@ namespace KBpEmpreBD
 		object g_data_in = null; 
 		object g_data_out = null;
 		string g_Txterror = null;
-		string g_valueA = null;
-		string g_valueB = null;
+		string g_servidor = null;
+		string g_puerto = null;
 		/// <summary>
 		/// Text shown to the user when a call fails because the session is judged to have expired
 		/// from inactivity.
@@ -69,7 +69,7 @@ namespace KBpEmpreBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             // InicializaServer replays the last Set_Appserver and ProgramLogin arguments, so it
             // only restores a session after both have run once; a login result of 1 is treated as
             // failure and its error text becomes the COM error.
@@ -77,14 +77,14 @@ namespace KBpEmpreBD
                 throw new COMException(g_Txterror);
         }
 
-		public void Set_Appserver(string valueA, string valueB)
+		public void Set_Appserver(string pStServidor, string pStPuerto)
 		{
-			this.g_valueA = valueA; 
-			this.g_valueB = valueB; 			
+			this.g_servidor = pStServidor; 
+			this.g_puerto = pStPuerto; 			
 			// Every call replaces the channel, and the previous channel is neither closed nor
 			// aborted here. The two values are kept so InicializaServer can rebuild the channel
 			// with the same settings.
-			com = (new ServiceWrapper<ServiceReference.IKBpEmpreWCF>(valueA, valueB)).Channel; 
+			com = (new ServiceWrapper<ServiceReference.IKBpEmpreWCF>(pStServidor, pStPuerto)).Channel; 
 		}
 
 		#endregion
