@@ -50,7 +50,7 @@ namespace KBpEmpreBD
 		/// Text shown to the user when a call fails because the session is judged to have expired
 		/// from inactivity.
 		/// </summary>
-		string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+		string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         #endregion
 
@@ -260,7 +260,7 @@ namespace KBpEmpreBD
 			{
 				// Timeouts here are not retried; the caller gets the inactivity message and has to
 				// log in again.
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + MensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -289,7 +289,7 @@ namespace KBpEmpreBD
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + MensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -319,7 +319,7 @@ namespace KBpEmpreBD
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + MensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -348,7 +348,7 @@ namespace KBpEmpreBD
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + MensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -378,7 +378,7 @@ namespace KBpEmpreBD
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + MensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -466,11 +466,11 @@ namespace KBpEmpreBD
 			{
 				// Generic and the operations after it do not reconnect on a dropped connection or
 				// timeout; they report the inactivity message instead.
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + MensajeInactividad);
 			}
 			catch(TimeoutException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + MensajeInactividad);
 			}
 			catch(Exception e)
 			{
@@ -494,11 +494,11 @@ namespace KBpEmpreBD
 			}
 			catch(CommunicationException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch(TimeoutException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch(Exception e)
 			{
@@ -522,11 +522,11 @@ namespace KBpEmpreBD
 			}
 			catch(CommunicationException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch(TimeoutException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch(Exception e)
 			{
@@ -554,11 +554,11 @@ namespace KBpEmpreBD
 			}
 			catch(CommunicationException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch(TimeoutException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch(Exception e)
 			{
@@ -585,11 +585,11 @@ namespace KBpEmpreBD
 			}
 			catch(CommunicationException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch(TimeoutException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch(Exception e)
 			{
@@ -615,11 +615,11 @@ namespace KBpEmpreBD
 			}
 			catch(CommunicationException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch(TimeoutException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch(Exception e)
 			{
