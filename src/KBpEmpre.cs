@@ -399,7 +399,7 @@ namespace KBpEmpreBD
 			{
 				// The login input is stored before the call so a later reconnect can replay it,
 				// even if this login then fails.
-				g_data_in = (object)p_data_in;
+				g_data_in = p_data_in;
 				object[] data = (object[])p_data_in;
                 object[] pDataOUT;
 				int id = com.ProgramLogin(data, out pDataOUT, out p_txtError);
@@ -415,13 +415,13 @@ namespace KBpEmpreBD
 				// Unlike the other methods, a dropped connection or timeout during login does not
 				// throw; it returns 0 with the message in p_txtError and the number 0 as output
 				// data, so callers must check the error text as well as the return value.
-				p_data_out = (object)0;
+				p_data_out = 0;
 				p_txtError = e.Message;
 				return 0;		
 			}
 			catch(TimeoutException e)
 			{
-				p_data_out = (object)0;
+				p_data_out = 0;
 				p_txtError = e.Message;
 				return 0;
 			}
@@ -576,8 +576,7 @@ namespace KBpEmpreBD
 			try 
 			{
 				data = (object[])pDataIN;
-				Int32 retorno = com.GenerarRMT(data);
-				return retorno;;
+				return com.GenerarRMT(data);
 			}
 			catch(FaultException e)
 			{
