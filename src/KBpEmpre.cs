@@ -92,7 +92,7 @@ namespace KBpEmpreBD
 		#region Eventos
 
 		/// <summary>
-		/// This handler is never attached to the channel in the code shown here.
+		/// This handler is never attached to the channel.
 		/// </summary>
 		private void OnChannelFaulted(object sender, EventArgs e)
 		{
