@@ -64,8 +64,9 @@ namespace KBpEmpreBD
 
         /// <summary>
         /// Called from the CommunicationException and TimeoutException handlers of some operations
-        /// to rebuild the channel and log in again before a single retry; the retry itself is not
-        /// wrapped, so a second failure reaches the COM caller as a raw exception.
+        /// to rebuild the channel and log in again before a single retry (none after a timeout in
+        /// AS_ApplyUpdates or EjecutarSQL); the retry itself is not wrapped, so a second failure
+        /// reaches the COM caller as a raw exception.
         /// </summary>
         private void InicializaServer()
         {
@@ -81,10 +82,13 @@ namespace KBpEmpreBD
 		{
 			this.g_servidor = pStServidor; 
 			this.g_puerto = pStPuerto; 			
-			// Every call replaces the channel, and the previous channel is neither closed nor
-			// aborted here. The two values are kept so InicializaServer can rebuild the channel
-			// with the same settings.
+			// Every call replaces the channel and aborts the previous one, which is often faulted.
+			// The two values are kept so InicializaServer can rebuild the channel with the same
+			// settings.
+			ServiceReference.IKBpEmpreWCF anterior = com;
 			com = (new ServiceWrapper<ServiceReference.IKBpEmpreWCF>(pStServidor, pStPuerto)).Channel; 
+			if (anterior != null)
+				((IClientChannel)anterior).Abort();
 		}
 
 		#endregion
@@ -151,12 +155,10 @@ namespace KBpEmpreBD
 			}
 			catch (TimeoutException e)
 			{
+				// The server may have applied the delta before the timeout, so the session is
+				// restored but the delta is not sent again.
 				InicializaServer(); 
-                object data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (data == null)
-                    return System.DBNull.Value;
-                else
-                    return data;
+				throw new COMException(e.GetType().FullName + MensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -413,17 +415,17 @@ namespace KBpEmpreBD
 			catch(CommunicationException e)
 			{
 				// Unlike the other methods, a dropped connection or timeout during login does not
-				// throw; it returns 0 with the message in p_txtError and the number 0 as output
-				// data, so callers must check the error text as well as the return value.
+				// throw; it returns 1, as a refused login does, with the message in p_txtError and
+				// the number 0 as output data.
 				p_data_out = 0;
 				p_txtError = e.Message;
-				return 0;		
+				return 1;		
 			}
 			catch(TimeoutException e)
 			{
 				p_data_out = 0;
 				p_txtError = e.Message;
-				return 0;
+				return 1;
 			}
 			catch(Exception e)
 			{
@@ -648,7 +650,7 @@ namespace KBpEmpreBD
 			catch(CommunicationException e)
 			{
                 // EjecutarSQL is the only operation outside the dataset provider group that logs
-                // in again and retries once on a dropped connection or timeout.
+                // in again and retries once on a dropped connection.
                 InicializaServer();
                 data = (object[])pDataIN;
                 Int32 retorno = com.EjecutarSQL(data, out obj, out pStError);
@@ -657,11 +659,10 @@ namespace KBpEmpreBD
 			}
 			catch(TimeoutException e)
 			{
-                InicializaServer();
-                data = (object[])pDataIN;
-                Int32 retorno = com.EjecutarSQL(data, out obj, out pStError);
-                pDataOUT = obj;
-                return retorno;
+				// The server may have run the statement before the timeout, so the session is
+				// restored but the statement is not sent again.
+				InicializaServer();
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
 			}
             catch (Exception e)
             {

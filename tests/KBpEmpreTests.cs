@@ -157,7 +157,17 @@ namespace KBpEmpreBD.Tests
 		public void AS_ApplyUpdates()
 		{
 			using (KBpEmpre kb = Conectar())
+			{
 				Assert.Equal(0, Aplicar(kb, "Aplicar", 1, 2));
+
+				// Aquí la caída llega como tiempo vencido: el delta, que el servidor pudo haber
+				// aplicado, no se envía otra vez.
+				servidor.Reiniciar();
+				int errores;
+				object owner = null;
+				Assert.Throws<COMException>(() => kb.AS_ApplyUpdates("Aplicar", new byte[] { 3 }, 0, out errores, ref owner));
+				Assert.Equal(1, kb.AS_GetParams("Aplicar", ref owner));
+			}
 		}
 
 		[Fact]
@@ -279,9 +289,12 @@ namespace KBpEmpreBD.Tests
 				object parametros = DBNull.Value, owner = null;
 				Assert.Equal(new byte[] { 5 }, kb.AS_GetRecords("Caida", -1, out registros, 0, "", ref parametros, ref owner));
 
+				// Aquí la caída llega como tiempo vencido: EjecutarSQL inicia sesión de nuevo, pero no
+				// reenvía la sentencia, que el servidor pudo haber ejecutado.
 				servidor.Reiniciar();
 				object salida;
 				string error;
+				Assert.Throws<COMException>(() => kb.EjecutarSQL(new object[] { "SELECT 2" }, out salida, out error));
 				Assert.Equal(0, kb.EjecutarSQL(new object[] { "SELECT 2" }, out salida, out error));
 				Assert.Equal(new object[] { "SELECT 2" }, (object[])salida);
 				kb.Generic(new object[0], out salida);
